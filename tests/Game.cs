@@ -1,0 +1,72 @@
+// The host's part for the tests: the plugin is loaded once for the whole run, as the example loads
+// it and as the game loads it, with a config file that sets ChargeTime past its range.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using BepInEx;
+using BepInEx.Bootstrap;
+using RoR2;
+using RoR2.Projectile;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("HuntressUnbound.Tests.UnloadLast", "HuntressUnbound.Tests")]
+
+namespace HuntressUnbound.Tests
+{
+    static class Game
+    {
+        public static readonly string LoadLog;
+        public static readonly BaseUnityPlugin Plugin;
+        static Game()
+        {
+            Directory.CreateDirectory("BepInEx/config");
+            File.WriteAllText("BepInEx/config/com.ellador.huntressunbound.cfg", "[Secondary]\nChargeTime = 99\n");
+            var console = Console.Out; var log = new StringWriter();
+            Console.SetOut(log);
+            try { Plugin = Chainloader.LoadPlugin(Assembly.Load("HuntressUnbound")); }
+            finally { Console.SetOut(console); }
+            LoadLog = log.ToString();
+            LocalUser.SignIn();
+        }
+        public static GameObject HuntressPrefab => LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/HuntressBody");
+
+        /// <summary>A live Huntress for the local user, at the origin facing +z, who never crits unless told.</summary>
+        public static CharacterBody Spawn(float crit = 0f)
+        {
+            var body = UnityEngine.Object.Instantiate(HuntressPrefab).GetComponent<CharacterBody>();
+            body.baseCrit = crit; body.RecalculateStats();
+            LocalUser.current.currentBody = body;
+            return body;
+        }
+        /// <summary>Chooses the variant, its unlockable earned first as a saved game would have it.</summary>
+        public static void Equip(GenericSkill skill, string skillName)
+        {
+            int index = Array.FindIndex(skill.skillFamily.variants, v => v.skillDef.skillName == skillName);
+            var unlockable = skill.skillFamily.variants[index].unlockableDef;
+            if (unlockable) LocalUser.current.GrantUnlockable(unlockable);
+            Assert.True(skill.SelectVariant(index));
+        }
+        public static void Press(GenericSkill skill, int frames = 1) { skill.keyDown = true; Host.RunFrames(frames); }
+        public static void Release(GenericSkill skill, int frames = 1) { skill.keyDown = false; Host.RunFrames(frames); }
+        /// <summary>The projectiles fired while the action runs.</summary>
+        public static List<FireProjectileInfo> Fired(Action action)
+        {
+            int before = ProjectileManager.instance.fired.Count;
+            action();
+            return ProjectileManager.instance.fired.Skip(before).ToList();
+        }
+        public static int Frames(float seconds) => (int)Math.Ceiling(seconds / Host.FrameTime);
+    }
+
+    /// <summary>The game unloads the plugin once, at the end: the unload test runs last.</summary>
+    public sealed class UnloadLast : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>
+            collections.OrderBy(c => c.DisplayName == "Unload");
+    }
+}
