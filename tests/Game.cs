@@ -33,13 +33,29 @@ namespace HuntressUnbound.Tests
             LoadLog = log.ToString();
             LocalUser.SignIn();
         }
+        static readonly List<GameObject> made = new List<GameObject>();
+        /// <summary>A live object that Clear takes away again.</summary>
+        public static GameObject Make(string name, Vector3 position = default)
+        {
+            var go = new GameObject(name); go.transform.position = position; made.Add(go);
+            return go;
+        }
+        /// <summary>A sphere that raycasts hit, on the given layer.</summary>
+        public static GameObject Sphere(Vector3 position, float radius, LayerIndex layer)
+        {
+            var go = Make("Sphere", position); go.layer = layer.intVal;
+            go.AddComponent<SphereCollider>().radius = radius;
+            return go;
+        }
+        /// <summary>Destroys what the test made, so the next test starts in an empty world.</summary>
+        public static void Clear() { foreach (var go in made) UnityEngine.Object.Destroy(go); made.Clear(); }
         public static GameObject HuntressPrefab => LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/HuntressBody");
 
         /// <summary>A live Huntress for the local user, at the origin facing +z, who never crits unless told.</summary>
         public static CharacterBody Spawn(float crit = 0f)
         {
             var body = UnityEngine.Object.Instantiate(HuntressPrefab).GetComponent<CharacterBody>();
-            body.baseCrit = crit; body.RecalculateStats();
+            body.baseCrit = crit; body.RecalculateStats(); made.Add(body.gameObject);
             LocalUser.current.currentBody = body;
             return body;
         }
