@@ -76,6 +76,13 @@ namespace HuntressUnbound.Tests
             action();
             return ProjectileManager.instance.fired.Skip(before).ToList();
         }
+        /// <summary>The game's report of a hit, raised as the server raises it.</summary>
+        public static void Hit(CharacterBody attacker, CharacterBody victim, bool crit = true, float dealt = 10f, TeamIndex victimTeam = TeamIndex.Monster,
+            DamageSource source = DamageSource.Primary, CharacterMaster victimMaster = null) =>
+            GlobalEventManager.onServerDamageDealt(new DamageReport { attackerBody = attacker, victimBody = victim, victimMaster = victimMaster,
+                attackerTeamIndex = TeamIndex.Player, victimTeamIndex = victimTeam, damageDealt = dealt,
+                damageInfo = new DamageInfo { crit = crit, damage = dealt, damageType = new DamageTypeCombo { damageSource = source } } });
+        public static CharacterBody Enemy() => Make("Enemy").AddComponent<CharacterBody>();
         public static int Frames(float seconds) => (int)Math.Ceiling(seconds / Host.FrameTime);
     }
 
