@@ -78,10 +78,13 @@ namespace HuntressUnbound.Tests
         }
         /// <summary>The game's report of a hit, raised as the server raises it.</summary>
         public static void Hit(CharacterBody attacker, CharacterBody victim, bool crit = true, float dealt = 10f, TeamIndex victimTeam = TeamIndex.Monster,
-            DamageSource source = DamageSource.Primary, CharacterMaster victimMaster = null) =>
+            DamageSource source = DamageSource.Primary, CharacterMaster victimMaster = null, Action<DamageInfo> alter = null)
+        {
+            var info = new DamageInfo { crit = crit, damage = dealt, damageType = new DamageTypeCombo { damageSource = source } };
+            alter?.Invoke(info);
             GlobalEventManager.onServerDamageDealt(new DamageReport { attackerBody = attacker, victimBody = victim, victimMaster = victimMaster,
-                attackerTeamIndex = TeamIndex.Player, victimTeamIndex = victimTeam, damageDealt = dealt,
-                damageInfo = new DamageInfo { crit = crit, damage = dealt, damageType = new DamageTypeCombo { damageSource = source } } });
+                attackerTeamIndex = TeamIndex.Player, victimTeamIndex = victimTeam, damageDealt = dealt, damageInfo = info });
+        }
         public static CharacterBody Enemy() => Make("Enemy").AddComponent<CharacterBody>();
         public static int Frames(float seconds) => (int)Math.Ceiling(seconds / Host.FrameTime);
     }
