@@ -63,10 +63,8 @@ namespace BepInEx.Configuration
     public sealed class ConfigFile
     {
         readonly Dictionary<(string, string), string> values = new Dictionary<(string, string), string>();
-        public string ConfigFilePath { get; }
         public ConfigFile(string configPath)
         {
-            ConfigFilePath = configPath;
             if (!File.Exists(configPath)) return;
             string section = "";
             foreach (var raw in File.ReadAllLines(configPath))
@@ -89,8 +87,7 @@ namespace BepInEx.Configuration
     {
         T value;
         public ConfigDescription Description { get; }
-        public T DefaultValue { get; }
-        internal ConfigEntry(ConfigDescription description, T defaultValue) { Description = description; DefaultValue = defaultValue; Value = defaultValue; }
+        internal ConfigEntry(ConfigDescription description, T defaultValue) { Description = description; Value = defaultValue; }
         /// <summary>Kept within the description's acceptable values.</summary>
         public T Value { get => value; set => this.value = Description?.AcceptableValues != null ? (T)Description.AcceptableValues.Clamp(value) : value; }
     }

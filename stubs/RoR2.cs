@@ -141,20 +141,18 @@ namespace RoR2
 
     public sealed class TemporaryOverlayInstance
     {
-        public readonly GameObject owner;
         public Material originalMaterial;
         public float duration = 1f, stopwatch;
         public bool animateShaderAlpha, destroyComponentOnEnd;
         public AnimationCurve alphaCurve;
         CharacterModel model;
-        internal TemporaryOverlayInstance(GameObject owner) { this.owner = owner; }
         public void AddToCharacterModel(CharacterModel characterModel) { model = characterModel; model.temporaryOverlays.Add(this); }
         public void Destroy() { if (model) model.temporaryOverlays.Remove(this); model = null; }
     }
 
     public static class TemporaryOverlayManager
     {
-        public static TemporaryOverlayInstance AddOverlay(GameObject owner) => new TemporaryOverlayInstance(owner);
+        public static TemporaryOverlayInstance AddOverlay(GameObject owner) => new TemporaryOverlayInstance();
     }
 
     public static class Util
@@ -414,7 +412,7 @@ namespace RoR2.Audio
 
 namespace RoR2.ContentManagement
 {
-    public sealed class AssetOrDirectReference<T> where T : UnityEngine.Object { public T directRef; public string address; }
+    public sealed class AssetOrDirectReference<T> where T : UnityEngine.Object { public T directRef; }
 }
 
 namespace RoR2.Skills
@@ -659,12 +657,12 @@ namespace EntityStates
 
     public class BaseState : EntityState
     {
-        public float damageStat, attackSpeedStat, critStat, moveSpeedStat;
+        public float damageStat, attackSpeedStat, critStat;
         public override void OnEnter()
         {
             base.OnEnter();
             if (!characterBody) return;
-            damageStat = characterBody.damage; attackSpeedStat = characterBody.attackSpeed; critStat = characterBody.crit; moveSpeedStat = characterBody.moveSpeed;
+            damageStat = characterBody.damage; attackSpeedStat = characterBody.attackSpeed; critStat = characterBody.crit;
         }
         /// <summary>True with the crit chance, in percent.</summary>
         protected bool RollCrit() => UnityEngine.Random.Range(0f, 100f) < critStat;

@@ -189,7 +189,7 @@ namespace UnityEngine
         {
             for (int i = 0; i < count; i++)
             {
-                Time.time += FrameTime; Time.fixedTime += FrameTime; Time.unscaledTime += FrameTime; Time.frameCount++;
+                Time.time += FrameTime; Time.fixedTime += FrameTime; Time.unscaledTime += FrameTime;
                 foreach (var message in new[] { "FixedUpdate", "Update", "LateUpdate" })
                     foreach (var go in GameObject.live.ToArray())
                         foreach (var b in go.components.OfType<MonoBehaviour>().ToArray())
@@ -201,7 +201,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float time, fixedTime, unscaledTime;
-        public static int frameCount;
         public static float deltaTime => Host.FrameTime;
         public static float fixedDeltaTime => Host.FrameTime;
     }
@@ -213,8 +212,6 @@ namespace UnityEngine
         public Vector3 localPosition;
         public Quaternion localRotation = Quaternion.identity;
         public Transform parent { get => parentT; set => SetParent(value, true); }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             var p = position; var r = rotation;
@@ -249,12 +246,10 @@ namespace UnityEngine
         public static Vector3 zero => default;
         public static Vector3 up => new Vector3(0, 1, 0);
         public static Vector3 forward => new Vector3(0, 0, 1);
-        public static Vector3 right => new Vector3(1, 0, 0);
         public float sqrMagnitude => Nv.LengthSquared();
         public float magnitude => Nv.Length();
         public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
         public static float Dot(Vector3 a, Vector3 b) => N.Vector3.Dot(a.Nv, b.Nv);
-        public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(N.Vector3.Cross(a.Nv, b.Nv));
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
         public static float Angle(Vector3 a, Vector3 b) => MathF.Acos(Mathf.Clamp(Dot(a.normalized, b.normalized), -1f, 1f)) * Mathf.Rad2Deg;
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.Nv + b.Nv);
@@ -427,7 +422,6 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) => Resize(width, height);
         internal void Resize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; }
         public Color[] GetPixels() { Readable(); return (Color[])pixels.Clone(); }
-        public Color GetPixel(int x, int y) { Readable(); return pixels[y * width + x]; }
         public void SetPixels(Color[] colors) { Readable(); if (colors.Length != pixels.Length) throw new ArgumentException("Array size must be width * height."); colors.CopyTo(pixels, 0); }
         public void SetPixel(int x, int y, Color color) { Readable(); pixels[y * width + x] = color; }
         public void Apply() => Apply(true, false);
@@ -457,11 +451,7 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-            new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) => new Sprite { texture = texture };
     }
 
     public sealed class Material : Object
@@ -477,11 +467,8 @@ namespace UnityEngine
         public Texture mainTexture;
         public bool HasProperty(string property) => properties.ContainsKey(property);
         public void SetFloat(string property, float value) => properties[property] = value;
-        public float GetFloat(string property) => properties.TryGetValue(property, out var v) && v is float f ? f : 0f;
         public void SetColor(string property, Color value) => properties[property] = value;
-        public Color GetColor(string property) => properties.TryGetValue(property, out var v) && v is Color c ? c : default;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
     public struct Keyframe { public float time, value; public Keyframe(float time, float value) { this.time = time; this.value = value; } }
@@ -539,7 +526,6 @@ namespace UnityEngine
         public Color startColor = Color.white, endColor = Color.white;
         public int positionCount { get => positions.Length; set => Array.Resize(ref positions, value); }
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
-        public Vector3 GetPosition(int index) => positions[index];
         public void SetPositions(Vector3[] values) { for (int i = 0; i < Math.Min(values.Length, positions.Length); i++) positions[i] = values[i]; }
     }
 
