@@ -4,7 +4,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -104,10 +103,10 @@ namespace UnityEngine
         static object Remap(object value, Dictionary<Object, Object> map)
         {
             if (value is Object o) return map.TryGetValue(o, out var copy) ? copy : o;
-            if (value is Array array && !array.GetType().GetElementType().IsValueType)
+            if (value is Array array)
             {
-                var a = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
-                for (int i = 0; i < a.Length; i++) a.SetValue(Remap(array.GetValue(i), map), i);
+                var a = (Array)array.Clone();
+                if (!a.GetType().GetElementType().IsValueType) for (int i = 0; i < a.Length; i++) a.SetValue(Remap(a.GetValue(i), map), i);
                 return a;
             }
             if (value is IList list && value.GetType().IsGenericType)
