@@ -404,10 +404,11 @@ public static class FullChargeFlash {
         }
         var overlay = TemporaryOverlayManager.AddOverlay(body.gameObject);
         overlay.originalMaterial = material;
-        // A 0.25 s overlay whose alpha eases from 1 to 0. The component is removed when it ends.
+        // A 0.25 s overlay whose alpha eases from 1 to 0 over its whole life: the curve is read by
+        // the fraction of the duration used. The component is removed when it ends.
         overlay.duration = 0.25f;
         overlay.animateShaderAlpha = true;
-        overlay.alphaCurve = AnimationCurve.EaseInOut(0f, 1f, 0.25f, 0f);
+        overlay.alphaCurve = AnimationCurve.EaseInOut(0f, 1f, 1f, 0f);
         overlay.destroyComponentOnEnd = true;
         overlay.AddToCharacterModel(model);
     }

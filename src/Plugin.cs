@@ -134,9 +134,9 @@ namespace HuntressUnbound
         }
         private static void OnServerDamage(DamageReport report)
         {
-            // Refunds are decided only on the server. They need a critical hit that dealt positive
-            // damage.
-            if (!NetworkServer.active || !report.attackerBody || !report.victimBody || !report.damageInfo.crit || report.damageDealt<=0f)return;
+            // Refunds are decided only on the server. They need a critical direct skill hit that
+            // dealt positive damage.
+            if (!NetworkServer.active || !report.attackerBody || !report.victimBody || !report.damageInfo.crit || report.damageDealt<=0f || !HuntressUnlocks.DirectSkill(report.damageInfo))return;
             // Hits on the attacker's own team are ignored. The attacker must have HU_SPECIAL
             // equipped; a Huntress with any other special gets no refund message.
             if (report.attackerTeamIndex==report.victimTeamIndex)return; var skills=report.attackerBody.skillLocator; if(!skills||!skills.special||!skills.special.skillDef||skills.special.skillDef.skillName!="HU_SPECIAL")return;

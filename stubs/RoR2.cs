@@ -128,21 +128,27 @@ namespace RoR2
         }
     }
 
-    /// <summary>Keeps the overlays on the model and takes each off once its duration has run out.</summary>
+    /// <summary>
+    /// Keeps the overlays on the model and takes each off once its duration has run out. An
+    /// animated overlay's alpha is its curve read at the fraction of its duration used.
+    /// </summary>
     public sealed class CharacterModel : MonoBehaviour
     {
         public readonly List<TemporaryOverlayInstance> temporaryOverlays = new List<TemporaryOverlayInstance>();
         void Update()
         {
             foreach (var overlay in temporaryOverlays.ToArray())
+            {
                 if ((overlay.stopwatch += Time.deltaTime) >= overlay.duration) overlay.Destroy();
+                else if (overlay.animateShaderAlpha) overlay.alpha = overlay.alphaCurve.Evaluate(overlay.stopwatch / overlay.duration);
+            }
         }
     }
 
     public sealed class TemporaryOverlayInstance
     {
         public Material originalMaterial;
-        public float duration = 1f, stopwatch;
+        public float duration = 1f, stopwatch, alpha = 1f;
         public bool animateShaderAlpha, destroyComponentOnEnd;
         public AnimationCurve alphaCurve;
         CharacterModel model;

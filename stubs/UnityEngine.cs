@@ -476,6 +476,14 @@ namespace UnityEngine
     {
         public Keyframe[] keys;
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+        /// <summary>Eases between the two keys around <paramref name="time"/>; outside them it holds the end value.</summary>
+        public float Evaluate(float time)
+        {
+            if (time <= keys[0].time) return keys[0].value;
+            for (int i = 1; i < keys.Length; i++)
+                if (time < keys[i].time) { float t = (time - keys[i - 1].time) / (keys[i].time - keys[i - 1].time); return Mathf.Lerp(keys[i - 1].value, keys[i].value, t * t * (3f - 2f * t)); }
+            return keys[keys.Length - 1].value;
+        }
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
             new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
     }

@@ -68,7 +68,7 @@ namespace HuntressUnbound.Tests
         }
 
         [Fact]
-        public void No_refund_for_a_normal_hit_a_harmless_hit_or_a_hit_on_the_own_team_and_no_second_buff()
+        public void No_refund_for_a_normal_hit_an_item_proc_a_harmless_hit_or_a_hit_on_the_own_team_and_no_second_buff()
         {
             var body = ApexHuntress();
             var special = body.skillLocator.special;
@@ -81,6 +81,7 @@ namespace HuntressUnbound.Tests
             Assert.False(body.HasBuff(Plugin.LastChoiceBuff));
             float before = special.cooldownRemaining;
             Game.Hit(body, enemy, crit: false);
+            Game.Hit(body, enemy, source: DamageSource.NoneSpecified);
             Game.Hit(body, enemy, dealt: 0f);
             Game.Hit(body, enemy, victimTeam: TeamIndex.Player);
             Assert.Equal(before, special.cooldownRemaining);

@@ -71,6 +71,9 @@ namespace HuntressUnbound.Tests
             Host.RunFrames(4);
             Assert.Equal((1, 1), (Flashes(), Sounds()));
             Assert.Same(Plugin.ChargedIcon, secondary.skillDef.GetCurrentIcon(secondary));
+            var flash = model.temporaryOverlays.Single(o => o.originalMaterial.name == "HU_FullChargeFlash");
+            Host.RunFrames(Game.Frames(.125f) - 2);
+            Assert.InRange(flash.alpha, .2f, .8f);
             Host.RunFrames(30);
             Assert.Equal((0, 1), (Flashes(), Sounds()));
             var charge = Assert.Single(body.GetComponentsInChildren<ChargeVisual>());
