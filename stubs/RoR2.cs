@@ -128,29 +128,25 @@ namespace RoR2
         }
     }
 
-    /// <summary>
-    /// Keeps the overlays on the model and takes each off once its duration has run out. An
-    /// animated overlay's alpha is its curve read at the fraction of its duration used.
-    /// </summary>
+    /// <summary>Keeps the overlays on the model and takes each off once its duration has run out.</summary>
     public sealed class CharacterModel : MonoBehaviour
     {
         public readonly List<TemporaryOverlayInstance> temporaryOverlays = new List<TemporaryOverlayInstance>();
         void Update()
         {
             foreach (var overlay in temporaryOverlays.ToArray())
-            {
                 if ((overlay.stopwatch += Time.deltaTime) >= overlay.duration) overlay.Destroy();
-                else if (overlay.animateShaderAlpha) overlay.alpha = overlay.alphaCurve.Evaluate(overlay.stopwatch / overlay.duration);
-            }
         }
     }
 
     public sealed class TemporaryOverlayInstance
     {
         public Material originalMaterial;
-        public float duration = 1f, stopwatch, alpha = 1f;
+        public float duration = 1f, stopwatch;
         public bool animateShaderAlpha, destroyComponentOnEnd;
         public AnimationCurve alphaCurve;
+        /// <summary>An animated overlay's alpha is its curve read at the fraction of its duration used.</summary>
+        public float alpha => animateShaderAlpha ? alphaCurve.Evaluate(stopwatch / duration) : 1f;
         CharacterModel model;
         public void AddToCharacterModel(CharacterModel characterModel) { model = characterModel; model.temporaryOverlays.Add(this); }
         public void Destroy() { if (model) model.temporaryOverlays.Remove(this); model = null; }
