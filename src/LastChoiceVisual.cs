@@ -118,14 +118,14 @@ public sealed class SpecialCooldownDisplay : MonoBehaviour {
 
 public sealed class LastChoiceSkillDef : SkillDef {
     public override Sprite GetCurrentIcon(GenericSkill skill) {
-        bool ready = skill.characterBody && skill.characterBody.HasBuff(Plugin.LastChoiceBuff);
-        return ready ? Plugin.ActiveSpecialIcon : base.GetCurrentIcon(skill);
+        bool buffed = skill.characterBody && skill.characterBody.HasBuff(Plugin.LastChoiceBuff);
+        return buffed ? Plugin.ActiveSpecialIcon : base.GetCurrentIcon(skill);
     }
     public override bool IsReady(GenericSkill skill) {
-        bool ready = skill.characterBody && skill.characterBody.HasBuff(Plugin.LastChoiceBuff);
+        bool buffed = skill.characterBody && skill.characterBody.HasBuff(Plugin.LastChoiceBuff);
         // Not castable while the buff is active, so the special cannot be triggered again during
         // its own effect.
-        return base.IsReady(skill) && !ready;
+        return base.IsReady(skill) && !buffed;
     }
     public override void OnFixedUpdate(GenericSkill skill, float deltaTime) {
         base.OnFixedUpdate(skill, deltaTime);
