@@ -220,20 +220,19 @@ namespace HuntressUnbound
         }
         internal static Ray Aim(GameObject owner, Ray original)
         {
-            float distance;
-            Ray aim = CameraRigController.ModifyAimRayIfApplicable(original, owner, out distance);
+            Ray aim = CameraRigController.ModifyAimRayIfApplicable(original, owner, out _);
             // If a camera rig follows this owner, the screen-centre ray replaces the modified aim
             // ray.
             foreach (var rig in CameraRigController.readOnlyInstancesList) if (rig.target == owner && rig.sceneCam) { aim = rig.sceneCam.ViewportPointToRay(new Vector3(.5f, .5f, 0f)); break; }
             Vector3 origin = original.origin;
             var model=owner.GetComponent<ModelLocator>();
             if(model&&model.modelTransform){var children=model.modelTransform.GetComponent<ChildLocator>();if(children){var muzzle=children.FindChild("Muzzle");if(muzzle)origin=muzzle.position;}}
-            Ray testRay = aim; float testDistance = 1000f;
-            RaycastHit[] hits = Physics.RaycastAll(testRay, testDistance, LayerIndex.world.mask | LayerIndex.entityPrecise.mask, QueryTriggerInteraction.Ignore);
+            float maxDistance = 1000f;
+            RaycastHit[] hits = Physics.RaycastAll(aim, maxDistance, LayerIndex.world.mask | LayerIndex.entityPrecise.mask, QueryTriggerInteraction.Ignore);
             // RaycastAll returns hits in no set order, so they are sorted to take the nearest
             // valid one.
             Array.Sort(hits, delegate(RaycastHit a, RaycastHit b) { return a.distance.CompareTo(b.distance); });
-            Vector3 aimed = aim.GetPoint(1000f);
+            Vector3 aimed = aim.GetPoint(maxDistance);
             foreach (var hit in hits)
             {
                 if (hit.collider.transform.IsChildOf(owner.transform)) continue;
