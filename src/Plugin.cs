@@ -150,9 +150,9 @@ namespace HuntressUnbound
         internal static float GetChargeDuration(float attackSpeed) { return ChargeTime.Value / Mathf.Max(.01f, attackSpeed); }
         static Sprite CreateChargedIcon(Sprite source)
         {
-            Texture2D source2 = source.texture;
-            Texture2D texture = new Texture2D(source2.width, source2.height, TextureFormat.RGBA32, false);
-            Color[] pixels = source2.GetPixels();
+            Texture2D sourceTexture = source.texture;
+            Texture2D texture = new Texture2D(sourceTexture.width, sourceTexture.height, TextureFormat.RGBA32, false);
+            Color[] pixels = sourceTexture.GetPixels();
             for (int i = 0; i < pixels.Length; i++)
             {
                 // The brightest channel becomes a red tint and alpha is kept. For example, (0.2,
@@ -194,7 +194,7 @@ namespace HuntressUnbound
             var simple = arrow.GetComponent<ProjectileSimple>(); if (!simple) simple = arrow.AddComponent<ProjectileSimple>(); simple.desiredForwardSpeed = 120f; simple.lifetime = 10f; simple.oscillate = false;
             // Continuous collision keeps fast arrows from passing through thin colliders between
             // physics steps.
-            var motor = arrow.GetComponent<Rigidbody>(); if (motor) { motor.useGravity = false; motor.collisionDetectionMode = CollisionDetectionMode.ContinuousDynamic; }
+            var rigidbody = arrow.GetComponent<Rigidbody>(); if (rigidbody) { rigidbody.useGravity = false; rigidbody.collisionDetectionMode = CollisionDetectionMode.ContinuousDynamic; }
             // The ghost is set both through the public field and through the private reference.
             // The address is cleared so an address lookup cannot replace the direct ghost.
             var controller = arrow.GetComponent<ProjectileController>(); controller.procCoefficient = proc; controller.ghostPrefab = SlimArrowGhost; controller.ghostPrefabAddress = null; var ghostReference=new AssetOrDirectReference<GameObject>(); ghostReference.directRef=SlimArrowGhost; typeof(ProjectileController).GetField("ghostAssetOrDirectReference", BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic).SetValue(controller, ghostReference);
